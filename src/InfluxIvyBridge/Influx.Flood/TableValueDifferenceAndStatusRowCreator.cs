@@ -1,0 +1,9 @@
+using FendaVia.Influx.Client;
+
+namespace Influx.Flood;
+
+public class TableOptions
+{
+    public ColumnOptions[] ColumnOptions { get; set; } = null!;
+    public TimeSpan SampleAgeingThreshold { get; set; }
+}

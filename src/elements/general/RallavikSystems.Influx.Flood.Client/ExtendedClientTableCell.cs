@@ -1,0 +1,27 @@
+using RallavikSystems.Em2s;
+using RallavikSystems.Influx.Client;
+
+namespace Influx.Flood.Client;
+
+public class ExtendedClientTableCellConverter(DefaultTableCellValueConverter defaultConverter)
+    : TableCellValueConverter<ExtendedTableCell, ExtendedClientTableCell>
+{
+    private readonly DefaultTableCellValueConverter defaultConverter = defaultConverter;
+
+    public override async Task<ExtendedClientTableCell> ConvertAsync(
+        ExtendedTableCell cell,
+        CancellationToken cancellationToken = default
+    )
+    {
+        ValidationHelper.IsNotNull(cell, nameof(cell));
+        var clientTableCell = await defaultConverter.ConvertAsync(cell, cancellationToken);
+
+        return new ExtendedClientTableCell
+        {
+            DataSampleValidityStatus = clientTableCell.DataSampleValidityStatus,
+            InstantValue = clientTableCell.InstantValue,
+            Status = cell.Status,
+            Text = clientTableCell.Text,
+        };
+    }
+}

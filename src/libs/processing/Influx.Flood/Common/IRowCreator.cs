@@ -1,0 +1,8 @@
+using RallavikSystems.Influx.Client;
+
+namespace Influx.Flood;
+
+public interface IRowCreator
+{
+    Task<TableRow> CreateRowAsync(DateTime currentTime, DateTime? snapshotTime);
+}
