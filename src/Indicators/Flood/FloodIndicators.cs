@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using RallavikSystems.Em2s;
-using RallavikSystems.Influx;
-using RallavikSystems.Influx.Client;
-using RallavikSystems.Influx.Entities;
-using RallavikSystems.Influx.Execution;
-using RallavikSystems.Influx.Hierarchies;
-using RallavikSystems.Influx.Indicators;
-using IServiceProvider = RallavikSystems.Em2s.IServiceProvider;
+using FendaVia.Em2s;
+using FendaVia.Influx;
+using FendaVia.Influx.Client;
+using FendaVia.Influx.Entities;
+using FendaVia.Influx.Execution;
+using FendaVia.Influx.Hierarchies;
+using FendaVia.Influx.Indicators;
+using IServiceProvider = FendaVia.Em2s.IServiceProvider;
 
 namespace Influx.Flood
 {

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using RallavikSystems.Em2s;
-using RallavikSystems.Influx;
-using RallavikSystems.Influx.Client;
-using RallavikSystems.Influx.Client.DataSources;
-using RallavikSystems.Influx.Hierarchies;
-using RallavikSystems.Influx.Indicators;
+using FendaVia.Em2s;
+using FendaVia.Influx;
+using FendaVia.Influx.Client;
+using FendaVia.Influx.Client.DataSources;
+using FendaVia.Influx.Hierarchies;
+using FendaVia.Influx.Indicators;
 
 namespace Influx.Flood
 {

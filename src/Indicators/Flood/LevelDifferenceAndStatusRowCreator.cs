@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
-using RallavikSystems.Em2s;
-using RallavikSystems.Em2s.TimeSeries;
-using RallavikSystems.Influx;
-using RallavikSystems.Influx.Entities;
+using FendaVia.Em2s;
+using FendaVia.Em2s.TimeSeries;
+using FendaVia.Influx;
+using FendaVia.Influx.Entities;
 
 namespace Influx.Flood
 {

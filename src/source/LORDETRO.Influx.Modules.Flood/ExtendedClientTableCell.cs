@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 using FendaVia.Em2s;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Influx.Client;
-using FendaVia.Influx.Extensions;
 using FendaVia.Influx.Indicators;
 
 namespace Influx.Flood;

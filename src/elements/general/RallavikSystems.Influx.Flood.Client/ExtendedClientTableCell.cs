@@ -1,5 +1,5 @@
-using RallavikSystems.Em2s;
-using RallavikSystems.Influx.Client;
+using FendaVia.Em2s;
+using FendaVia.Influx.Client;
 
 namespace Influx.Flood.Client;
 

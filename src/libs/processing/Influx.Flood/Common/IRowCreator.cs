@@ -1,4 +1,4 @@
-using RallavikSystems.Influx.Client;
+using FendaVia.Influx.Client;
 
 namespace Influx.Flood;
 
