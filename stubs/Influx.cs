@@ -202,7 +202,8 @@ namespace FendaVia.Influx.TimeSeries
             Task.FromResult(series.GetValidDataSamples(start, end));
 
         /// <summary>The forecast samples in the range; the stand-in keeps a single forecast, the one issued before forecastTime.</summary>
-        public static Task<DataSample<double>[]> GetLastForecastDataSamplesAsync(this ScalarTimeSeries series, DateTime start, DateTime end, DateTime forecastTime) =>
+        public static Task<DataSample<double>[]> GetLastForecastDataSamplesAsync(this ScalarTimeSeries series, DateTime start, DateTime end, DateTime forecastTime,
+            DateTime? snapshotTime = null) =>
             Task.FromResult(series.Samples.Where(s => s.IsForecast() && s.Time >= start && s.Time <= end).ToArray());
 
         /// <summary>The observed samples up to currentTime and the forecast samples after it, missing ones included.</summary>

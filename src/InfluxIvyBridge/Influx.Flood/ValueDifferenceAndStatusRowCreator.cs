@@ -56,7 +56,7 @@ public abstract class ValueDifferenceAndStatusRowCreator : IRowCreator
             mainObservedStartTime = mainObservedDataSamples.Last().Time;
         }
 
-        var modelValueDataSamples = await GetModelHindcastAndForecastDataSamples(currentTime, mainObservedStartTime, maximumForecastHorizonTimeSpan);
+        var modelValueDataSamples = await GetModelHindcastAndForecastDataSamples(currentTime, mainObservedStartTime, maximumForecastHorizonTimeSpan, snapshotTime);
 
         var currentDataSample = mainObservedDataSamples.LastOrDefault(x => !x.IsForecast());
         var ageingThresholdDate = currentTime.Subtract(maximumAgeingTimespan);
@@ -139,15 +139,15 @@ public abstract class ValueDifferenceAndStatusRowCreator : IRowCreator
         return result;
     }
 
-    private async Task<DataSample<double>[]> GetModelHindcastAndForecastDataSamples(DateTime currentTime, DateTime startTime, TimeSpan forecastHorizon)
+    private async Task<DataSample<double>[]> GetModelHindcastAndForecastDataSamples(DateTime currentTime, DateTime startTime, TimeSpan forecastHorizon, DateTime? snapshotTime)
     {
         var results = new List<DataSample<double>>();
         if (ModelTimeSeries != null)
         {
-            var modelHindcasts = await ModelTimeSeries.GetValidDataSamplesAsync(startTime, currentTime).ConfigureAwait(false);
+            var modelHindcasts = await ModelTimeSeries.GetValidDataSamplesAsync(startTime, currentTime, false, TimeSeriesExtensionQueryFlags.None, snapshotTime).ConfigureAwait(false);
             results.AddRange(modelHindcasts);
             var lastObservedTime = results.Any() ? results.Last().Time : currentTime;
-            var forecasts = await ModelTimeSeries.GetLastForecastDataSamplesAsync(currentTime, currentTime.Add(forecastHorizon), currentTime).ConfigureAwait(false);
+            var forecasts = await ModelTimeSeries.GetLastForecastDataSamplesAsync(currentTime, currentTime.Add(forecastHorizon), currentTime, snapshotTime).ConfigureAwait(false);
             results.AddRange(forecasts.Where(d => d.Time > lastObservedTime).ToList());
         }
         return results.ToArray();
