@@ -89,18 +89,16 @@ public abstract class ValueDifferenceAndStatusRowCreator : IRowCreator
             // we allow a default 0 for addition and substract to avoid infinity calcul
             differenceTimes.Add(currentTime.Add(option.ForecastHorizon - option.ObservedHorizon));
         }
-        var truc = new List<ValueWithStatus>(columnsOptions.Length);
-
-        truc.AddRange(CalculateValueDifferenceWithStatus(allDataSamples.ToArray(), currentDataSample, currentTime, differenceTimes.ToArray()));
+        var differencesWithStatus = CalculateValueDifferenceWithStatus(allDataSamples.ToArray(), currentDataSample, currentTime, differenceTimes.ToArray());
 
         if (AlternateCalculationStandardQuantity.HasValue)
         {
-            StandardQuantity quantity = ((InfluxEntity)Entity).GetService<IQuantityService>().GetQuantity((StandardQuantities)AlternateCalculationStandardQuantity!);
-            tableRow.AddValuesWithStatus(quantity, truc.ToArray());
+            StandardQuantity quantity = ((InfluxEntity)Entity).GetService<IQuantityService>().GetQuantity(AlternateCalculationStandardQuantity.Value);
+            tableRow.AddValuesWithStatus(quantity, differencesWithStatus.ToArray());
         }
         else
         {
-            tableRow.AddValuesWithStatus(MainTimeSeries.Quantity, truc.ToArray());
+            tableRow.AddValuesWithStatus(MainTimeSeries.Quantity, differencesWithStatus.ToArray());
         }
 
         return tableRow;
@@ -168,10 +166,10 @@ public abstract class ValueDifferenceAndStatusRowCreator : IRowCreator
                 return null;
             }
 
-            var time = (afterSample.Time - beforeSample.Time).TotalSeconds;
-            var time2 = (differenceTime - beforeSample.Time).TotalSeconds;
+            var intervalSeconds = (afterSample.Time - beforeSample.Time).TotalSeconds;
+            var elapsedSeconds = (differenceTime - beforeSample.Time).TotalSeconds;
 
-            var result = ((afterSample.Value - beforeSample.Value) / time) * time2 + beforeSample.Value;
+            var result = ((afterSample.Value - beforeSample.Value) / intervalSeconds) * elapsedSeconds + beforeSample.Value;
 
             modelDataSample = InfluxDataSampleHelper.CreateRaw(differenceTime, result);
         }

@@ -41,16 +41,15 @@ public sealed class ExtendedTableIndicator : Indicator
         getEntitiesMethod.IsNotNull();
     }
 
-    // ReSharper disable InconsistentNaming
     public static ExtendedTableIndicator Create<T>(
         [NotNull] string identifier,
         [NotNull] LocalizableString name,
         [NotNull] Quantity quantity,
-        [NotNull] Func<T, IIndicatorComputeContext, IEnumerable<InfluxEntity>> getEntitiesmethod,
+        [NotNull] Func<T, IIndicatorComputeContext, IEnumerable<InfluxEntity>> getEntitiesMethod,
         [NotNull] Func<IEnumerable<InfluxEntity>, IIndicatorComputeContext, TableOptions, Task<TableValues>> indicatorMethod)
     {
         return new ExtendedTableIndicator(typeof(T), identifier, name,
-            (o, context) => getEntitiesmethod((T)o, context),
+            (o, context) => getEntitiesMethod((T)o, context),
             (entities, context, additionalOptions) => indicatorMethod(entities, context, additionalOptions))
         {
             Quantity = quantity,

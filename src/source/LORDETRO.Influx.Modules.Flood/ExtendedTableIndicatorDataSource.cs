@@ -41,7 +41,7 @@ public class ExtendedTableIndicatorDataSource : TableDataSource
 
     public override async Task<ClientTableValues> GetDataAsync(IInfluxDataSourceContext context, WebDataQuery<TableDataSource> query)
     {
-        var indicator =
+        var tableValues =
             await context.GetService<IIndicatorManager>().GetExtendedTableDataIndicator(context, IndicatorIdentifier,
                 query.EntityId.Value, query.TimeContext.Time, EntityTypesWithFilter, new TableOptions()
                 {
@@ -49,7 +49,7 @@ public class ExtendedTableIndicatorDataSource : TableDataSource
                     SampleAgeingThreshold = SampleAgeingThreshold
                 }).ConfigureAwait(false);
 
-        return await context.GetService<ClientTableValueConverter>().ConvertAsync(indicator);
+        return await context.GetService<ClientTableValueConverter>().ConvertAsync(tableValues);
     }
 
     protected override void SerializeConfiguration(XElement configuration)
